@@ -98,9 +98,9 @@ namespace Delimon.Win32.IO
         public long Length { get { return info.Length; } }
         public FileAttributes Attributes { set { info.Attributes = (IO.FileAttributes)value; } }
 
-        public FileInfo CopyTo(string destFileName, bool overwrite)
+        public void CopyTo(string destFileName, bool overwrite)
         {
-            return new FileInfo(info.CopyTo(destFileName, overwrite).FullName);
+            info.CopyTo(destFileName, overwrite);
         }
     }
 }
