@@ -7,11 +7,12 @@ static class Terminal
     static readonly string Root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../.."));
 
     // Starts a built program with mono inside a pseudo-terminal of 40 rows and 100 columns, as its
-    // progress line needs; sends Ctrl-C once the output shows interruptAt. -1 exits as 255.
+    // progress line needs; sends Ctrl-C once the output shows interruptAt. -1 exits as 255. exec makes
+    // mono the terminal's only process, so Ctrl-C reaches it alone and not also the shell (dash dies of it).
     public static (int Code, string Output) Run(string exe, string[] args, string interruptAt = null)
     {
         var words = new[] { Path.Combine(Root, exe) }.Concat(args).Select(a => "'" + a + "'");
-        var start = new ProcessStartInfo("script", ["-qec", "stty rows 40 cols 100; mono " + string.Join(" ", words), "/dev/null"])
+        var start = new ProcessStartInfo("script", ["-qec", "stty rows 40 cols 100; exec mono " + string.Join(" ", words), "/dev/null"])
         {
             RedirectStandardInput = true,
             RedirectStandardOutput = true,
