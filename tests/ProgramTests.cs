@@ -9,14 +9,15 @@ static class Terminal
     // Starts a built program with mono inside a pseudo-terminal of 40 rows and 100 columns, as its
     // progress line needs; sends Ctrl-C once the output shows interruptAt. -1 exits as 255. exec makes
     // mono the terminal's only process, so Ctrl-C reaches it alone and not also the shell (dash dies of it).
-    public static (int Code, string Output) Run(string exe, string[] args, string interruptAt = null)
+    // redirected runs it with its output to a pipe instead, as a scheduled job does.
+    public static (int Code, string Output) Run(string exe, string[] args, string interruptAt = null, bool redirected = false)
     {
         var words = new[] { Path.Combine(Root, exe) }.Concat(args).Select(a => "'" + a + "'");
-        var start = new ProcessStartInfo("script", ["-qec", "stty rows 40 cols 100; exec mono " + string.Join(" ", words), "/dev/null"])
-        {
-            RedirectStandardInput = true,
-            RedirectStandardOutput = true,
-        };
+        var command = "exec mono " + string.Join(" ", words);
+        var start = redirected ? new ProcessStartInfo("sh", ["-c", command])
+            : new ProcessStartInfo("script", ["-qec", "stty rows 40 cols 100; " + command, "/dev/null"]);
+        start.RedirectStandardInput = true;
+        start.RedirectStandardOutput = true;
         start.Environment["LANG"] = "C.UTF-8";
         start.Environment["TERM"] = "xterm";
         using var process = Process.Start(start);
@@ -94,12 +95,14 @@ public class DeleteOldBackupsTests
         return Directory.GetDirectories(folder).Select(Path.GetFileName).Order().ToArray();
     }
 
-    [Fact]
-    public void KeepsTheNewestCopies()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void KeepsTheNewestCopies(bool redirected)
     {
         var folder = Backups(1, "2016-10-16_13-28-12", "2015-01-01_00-00-00", "2017-05-05_05-05-05", "2016-01-01_00-00-00");
 
-        var (code, output) = Terminal.Run(Exe, ["2", folder]);
+        var (code, output) = Terminal.Run(Exe, ["2", folder], redirected: redirected);
 
         Assert.Equal(0, code);
         Assert.Contains("Usuwam folder: " + Path.Combine(folder, "BACKUP_2015-01-01_00-00-00").ToUpper(), output);
@@ -177,6 +180,27 @@ public class PrilaRioTests
         foreach (var folder in folders)
             Assert.Equal(Directory.GetLastWriteTime(folder), Directory.GetLastWriteTime(Path.Join(dst, Path.GetRelativePath(src, folder))));
         Assert.True(File.GetUnixFileMode(Path.Combine(dst, "sub", "readonly.txt")).HasFlag(UnixFileMode.UserWrite));
+    }
+
+    [Fact]
+    public void AFailedCopyInASubfolderIsReported()
+    {
+        var src = Terminal.NewFolder();
+        var dst = Path.Combine(Terminal.NewFolder(), "copy");
+        Directory.CreateDirectory(Path.Combine(src, "a"));
+        Directory.CreateDirectory(Path.Combine(src, "b"));
+        File.WriteAllText(Path.Combine(src, "a", "file.txt"), "a");
+        File.WriteAllText(Path.Combine(src, "b", "file.txt"), "b");
+        // A file where the destination needs folder a makes the copy of that subfolder fail.
+        Directory.CreateDirectory(dst);
+        File.WriteAllText(Path.Combine(dst, "a"), "");
+
+        var (code, output) = Terminal.Run(Exe, [src, dst]);
+
+        Assert.Equal(255, code);
+        Assert.Contains("Błąd kopiowania: ", output);
+        Assert.Contains("Występowały błędy !!!!", output);
+        Assert.Equal("b", File.ReadAllText(Path.Combine(dst, "b", "file.txt")));
     }
 
     [Fact]

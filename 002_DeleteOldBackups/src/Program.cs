@@ -51,7 +51,7 @@ namespace DeleteOldBackups {
                             // A long path keeps its first 4 characters, then "...", then its last
                             // WindowWidth-25 characters. This keeps it on one line, so update can
                             // overwrite that line.
-                            if (txt.Length > (Console.WindowWidth-20)) {
+                            if (!Console.IsOutputRedirected && txt.Length > (Console.WindowWidth-20)) {
                                 txt = txt.Substring(0, 4) + "..." + txt.Substring(txt.Length- (Console.WindowWidth -25));
                             }
                             update("Usuwam folder: " + txt);
@@ -102,7 +102,9 @@ namespace DeleteOldBackups {
             Console.CursorVisible = visible;
         }
         private static void update(string p) {
-            ClearCurrentConsoleLine();
+            if (!Console.IsOutputRedirected) {
+                ClearCurrentConsoleLine();
+            }
             Console.Write(p);
         }
         private static void add(string p) {

@@ -109,6 +109,7 @@ namespace PrilaRio
         private static int DirectoryCopy(string sourceDirName, string destDirName, bool copySubDirs, bool root)
         {
             string strSourceDirName = "";
+            int result = 0;
 
             try
             {
@@ -176,9 +177,9 @@ namespace PrilaRio
                             return -100;
 
                         string temppath = Path.Combine(destDirName, subdir.Name);
-                        // The result is not checked, so a failing subfolder does not stop its
-                        // siblings.
-                        DirectoryCopy(subdir.FullName, temppath, copySubDirs, false);
+                        // A failing subfolder does not stop its siblings; its -1, or -100 when
+                        // cancelled, is kept and returned once they are done.
+                        result = Math.Min(result, DirectoryCopy(subdir.FullName, temppath, copySubDirs, false));
                     }
                 }
 
@@ -199,7 +200,7 @@ namespace PrilaRio
                 return -1;
             }
 
-            return 0;
+            return result;
         }
         private static void ReportError(string p)
         {
@@ -237,7 +238,8 @@ namespace PrilaRio
 
         private static void update(string p)
         {
-            ClearCurrentConsoleLine();
+            if (!Console.IsOutputRedirected)
+                ClearCurrentConsoleLine();
             Console.Write(p);
         }
 
