@@ -16,7 +16,7 @@ namespace dayOfWeek
         }
         static int Main(string[] args)
         {
-            var readRK = false;
+            var readN = false;
             var readQ = false;
 
             try  
@@ -38,7 +38,7 @@ namespace dayOfWeek
                     {
                         if (arg.ToUpper() == "/N")
                         {
-                            readRK = true;
+                            readN = true;
                         }
                         if (arg.ToUpper() == "/Q")
                         {
@@ -64,7 +64,7 @@ namespace dayOfWeek
                         // With /N, every value shifts up by one, giving Sunday 1 through Saturday
                         // 7. Otherwise only Sunday moves from 0 to 7, giving Monday 1 through
                         // Sunday 7.
-                        if (readRK)
+                        if (readN)
                         {
                             dow++;
                         }
