@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.CodeDom.Compiler;
 using Delimon.Win32.IO;
 
 namespace PrilaRio
