@@ -13,8 +13,8 @@ namespace PrilaRio
         private static volatile bool CANCEL;
 
         private static long copied = 0;
-        private static long MB = 0;
-        private static double lastlastMB = 0;
+        private static long copiedBytes = 0;
+        private static double lastMB = 0;
 
         private static void info()
         {
@@ -142,27 +142,27 @@ namespace PrilaRio
                     String temppath = Path.Combine(destDirName, file.Name);
                     file.CopyTo(temppath, true);
                     copied++;
-                    MB += file.Length;
+                    copiedBytes += file.Length;
 
                     FileInfo file1 = new FileInfo(temppath);
                     // This replaces every copied attribute, so read-only or hidden flags from the
                     // source are dropped.
                     file1.Attributes = FileAttributes.Archive;
 
-                    double mMB = (MB / 1048576.0);
+                    double copiedMB = (copiedBytes / 1048576.0);
                     // Progress is printed when more than 5 MB has been copied since the last
                     // print, while nothing has been printed yet, or on every 33rd file. For
                     // example, after printing at 12.3 MB, the next size-based print comes above
                     // 17.3 MB.
-                    if (mMB - lastlastMB > 5 || lastlastMB == 0 || (copied % 33) == 0)
+                    if (copiedMB - lastMB > 5 || lastMB == 0 || (copied % 33) == 0)
                     {
-                        lastlastMB = mMB;
+                        lastMB = copiedMB;
 
                         // Below 1024 MB the total is shown in MB; 1536 MB shows as 1.50 GB.
-                        if (mMB < 1024)
-                            ReportProgress(1, copied + " plików / " + mMB.ToString("N1")+" MB");
+                        if (copiedMB < 1024)
+                            ReportProgress(1, copied + " plików / " + copiedMB.ToString("N1")+" MB");
                         else
-                            ReportProgress(1, copied + " plików / " + (mMB / 1024.0).ToString("N2") + " GB");
+                            ReportProgress(1, copied + " plików / " + (copiedMB / 1024.0).ToString("N2") + " GB");
                     }
 
                     
